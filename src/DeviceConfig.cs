@@ -297,6 +297,7 @@ namespace CaldeMex
         
         public void SendLightState(byte[] state)
         {
+            SendCmd(DevConfigCmd.CONFIG_SET_LIGHTS, state);
         }
 
         public void RestartDevice()

@@ -607,7 +607,7 @@ namespace CaldeMex
         {
             currentProgramSettings.SaveSettings();
 
-            System.Diagnostics.Process.Start(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName);
+            System.Diagnostics.Process.Start(System.Reflection.Assembly.GetEntryAssembly().Location);
             ExitApp();
         }
 
