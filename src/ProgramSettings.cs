@@ -40,6 +40,10 @@ namespace CaldeMex
             {
                 //If there is an issue loading our settings, lets just save some defaults to fix it later
                 var output = new ProgramSettings();
+                // The broken file is still open for reading, and must be closed before it is
+                // written.
+                if (reader != null)
+                    reader.Close();
                 // Any load failure, missing file or bad XML included, overwrites the file with
                 // defaults, so a corrupt file is lost.
                 output.SaveSettings();
