@@ -20,7 +20,9 @@ namespace CaldeMex.Tests
             WaitFor(() => StateTexts(form).SequenceEqual(new[] { p1, p2 }), p1 + " and " + p2);
 
         /// <summary>
-        /// Counts each player's connects, to see a restart that is over too soon to be seen.
+        /// Counts each player's connects, to see a restart that is over too soon to be seen. A pad
+        /// that restarts at once can be reconnected by its polling thread before RestartDevice
+        /// marks it disconnected, and then connects twice.
         /// </summary>
         static int[] CountConnects(MainForm form)
         {
@@ -72,6 +74,18 @@ namespace CaldeMex.Tests
         }
 
         [Fact]
+        public void NewLightStateIsSentToThePad()
+        {
+            var form = ShowMainForm();
+            WaitForState(form, "Connected", "Connected");
+
+            Player(form, 1).state.NewLightState = true;
+
+            WaitFor(() => File.Exists(P1 + ".lights"), "the lights to be sent");
+            Assert.Equal("00 00 00 00 00", File.ReadAllText(P1 + ".lights").Trim());
+        }
+
+        [Fact]
         public void SaveSettingsWritesBothPadsAndRestartsThem()
         {
             var form = ShowMainForm();
@@ -89,7 +103,7 @@ namespace CaldeMex.Tests
 
             Assert.Equal(new byte[] { 2, 3, 4, 60 }, ReadSettings(P1));
             Assert.Equal(new byte[] { 2, 3, 4, 60 }, ReadSettings(P2));
-            WaitFor(() => connects.All(count => count == 1) && SelectedKeys(form).SequenceEqual(SavedKeys), "the pads to reconnect with the saved values");
+            WaitFor(() => connects.All(count => count > 0) && SelectedKeys(form).SequenceEqual(SavedKeys), "the pads to reconnect with the saved values");
         }
 
         [Fact]
@@ -101,7 +115,7 @@ namespace CaldeMex.Tests
 
             OnUi(() => FindButton(form, "Restart Device").PerformClick());
 
-            WaitFor(() => connects.All(count => count == 1), "both pads to reconnect");
+            WaitFor(() => connects.All(count => count > 0), "both pads to reconnect");
             WaitForState(form, "Connected", "Connected");
         }
 
@@ -111,6 +125,7 @@ namespace CaldeMex.Tests
             WriteEeprom(P1, 2, 3, 4, 60);
             WriteEeprom(P2, 2, 3, 4, 60);
             var form = ShowMainForm();
+            WaitForState(form, "Connected", "Connected");
             WaitFor(() => SelectedKeys(form).SequenceEqual(SavedKeys), "the EEPROM values");
             var connects = CountConnects(form);
 
@@ -120,7 +135,7 @@ namespace CaldeMex.Tests
             Assert.NotEqual(new byte[] { 2, 3, 4, 60 }, defaults);
             Assert.Equal(defaults, ReadSettings(P2));
             var shown = new[] { defaults[1], defaults[0], defaults[2], defaults[3] }.Select(value => value.ToString());
-            WaitFor(() => connects.All(count => count == 1) && SelectedKeys(form).SequenceEqual(shown), "the pads to reconnect with their defaults");
+            WaitFor(() => connects.All(count => count > 0) && SelectedKeys(form).SequenceEqual(shown), "the pads to reconnect with their defaults");
         }
 
         [Fact]
