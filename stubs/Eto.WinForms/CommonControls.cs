@@ -28,17 +28,10 @@ namespace Eto.WinForms
             }
         }
 
-        public bool UseMnemonic
-        {
-            get => Control.UseMnemonic;
-            set => Control.UseMnemonic = value;
-        }
-
         // Not used by src/ or Eto's core here.
         public VerticalAlignment VerticalAlignment { get; set; }
         public WrapMode Wrap { get; set; }
         public TextTrimming Trimming { get; set; }
-        public bool AlwaysShowMnemonic { get; set; }
     }
 
     public class ButtonHandler : ControlHandler<swf.Button, Button, Button.ICallback>, Button.IHandler
@@ -57,28 +50,15 @@ namespace Eto.WinForms
             set => Control.MinimumSize = value.ToSD();
         }
 
-        public bool UseMnemonic
-        {
-            get => Control.UseMnemonic;
-            set => Control.UseMnemonic = value;
-        }
-
         // Not used by src/ or Eto's core here.
         public Image Image { get; set; }
         public ButtonImagePosition ImagePosition { get; set; }
         public bool ImageNextToText { get; set; }
-        public bool AlwaysShowMnemonic { get; set; }
     }
 
     public class CheckBoxHandler : ControlHandler<swf.CheckBox, CheckBox, CheckBox.ICallback>, CheckBox.IHandler
     {
         protected override swf.CheckBox CreateControl() => new swf.CheckBox { AutoSize = true };
-
-        protected override void Initialize()
-        {
-            base.Initialize();
-            Control.CheckStateChanged += (sender, e) => Callback.OnCheckedChanged(Widget, EventArgs.Empty);
-        }
 
         public bool? Checked
         {
@@ -91,15 +71,6 @@ namespace Eto.WinForms
             get => Control.ThreeState;
             set => Control.ThreeState = value;
         }
-
-        public bool UseMnemonic
-        {
-            get => Control.UseMnemonic;
-            set => Control.UseMnemonic = value;
-        }
-
-        // Not used by src/ or Eto's core here.
-        public bool AlwaysShowMnemonic { get; set; }
     }
 
     /// <summary>
@@ -111,12 +82,6 @@ namespace Eto.WinForms
         IEnumerable<object> dataStore;
 
         protected override swf.ComboBox CreateControl() => new swf.ComboBox { DropDownStyle = swf.ComboBoxStyle.DropDownList };
-
-        protected override void Initialize()
-        {
-            base.Initialize();
-            Control.SelectedIndexChanged += (sender, e) => Callback.OnSelectedIndexChanged(Widget, EventArgs.Empty);
-        }
 
         public IEnumerable<object> DataStore
         {

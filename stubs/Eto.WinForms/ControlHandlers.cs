@@ -76,7 +76,7 @@ namespace Eto.WinForms
             set => Control.Enabled = value;
         }
 
-        public virtual bool Visible
+        public bool Visible
         {
             get => Control.Visible;
             set => Control.Visible = value;
@@ -117,19 +117,19 @@ namespace Eto.WinForms
         /// </summary>
         public IEnumerable<Control> VisualControls => (Widget as Container)?.Controls ?? Enumerable.Empty<Control>();
 
-        public virtual void OnPreLoad(EventArgs e)
+        public void OnPreLoad(EventArgs e)
         {
         }
 
-        public virtual void OnLoad(EventArgs e)
+        public void OnLoad(EventArgs e)
         {
         }
 
-        public virtual void OnLoadComplete(EventArgs e)
+        public void OnLoadComplete(EventArgs e)
         {
         }
 
-        public virtual void OnUnLoad(EventArgs e)
+        public void OnUnLoad(EventArgs e)
         {
         }
 
@@ -151,6 +151,8 @@ namespace Eto.WinForms
         public bool TabStop { get; set; }
         public bool AllowDrop { get; set; }
         public ContextMenu ContextMenu { get; set; }
+        public bool UseMnemonic { get; set; }
+        public bool AlwaysShowMnemonic { get; set; }
         public IEnumerable<string> SupportedPlatformCommands => Enumerable.Empty<string>();
         public bool IsMouseCaptured => false;
         public void MapPlatformCommand(string systemCommand, Command command) => throw new NotSupportedException();

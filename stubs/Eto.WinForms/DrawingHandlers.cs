@@ -9,7 +9,7 @@ using sd = System.Drawing;
 namespace Eto.WinForms
 {
     /// <summary>
-    /// A System.Drawing font family; Eto's generic names map to the generic families.
+    /// A System.Drawing font family; Eto's serif name maps to the generic serif family.
     /// </summary>
     public class FontFamilyHandler : WidgetHandler<sd.FontFamily, FontFamily>, FontFamily.IHandler
     {
@@ -19,12 +19,6 @@ namespace Eto.WinForms
             {
                 case FontFamilies.SerifFamilyName:
                     Control = sd.FontFamily.GenericSerif;
-                    break;
-                case FontFamilies.SansFamilyName:
-                    Control = sd.FontFamily.GenericSansSerif;
-                    break;
-                case FontFamilies.MonospaceFamilyName:
-                    Control = sd.FontFamily.GenericMonospace;
                     break;
                 default:
                     Control = new sd.FontFamily(familyName);

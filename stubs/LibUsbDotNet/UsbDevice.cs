@@ -82,18 +82,21 @@ namespace LibUsbDotNet
         }
     }
 
-    public class UsbEndpointReader
+    /// <summary>
+    /// One endpoint of an open device.
+    /// </summary>
+    public abstract class UsbEndpointBase
     {
         readonly UsbDevice device;
         readonly byte endpoint;
 
-        internal UsbEndpointReader(UsbDevice device, byte endpoint)
+        internal UsbEndpointBase(UsbDevice device, byte endpoint)
         {
             this.device = device;
             this.endpoint = endpoint;
         }
 
-        public int Read(byte[] buffer, int timeout, out int transferLength)
+        protected int Transfer(byte[] buffer, int timeout, out int transferLength)
         {
             return device.Transfer(endpoint, buffer, timeout, out transferLength);
         }
@@ -103,6 +106,18 @@ namespace LibUsbDotNet
         /// </summary>
         public void Flush()
         {
+        }
+    }
+
+    public class UsbEndpointReader : UsbEndpointBase
+    {
+        internal UsbEndpointReader(UsbDevice device, byte endpoint) : base(device, endpoint)
+        {
+        }
+
+        public int Read(byte[] buffer, int timeout, out int transferLength)
+        {
+            return Transfer(buffer, timeout, out transferLength);
         }
 
         /// <summary>
@@ -118,27 +133,15 @@ namespace LibUsbDotNet
         }
     }
 
-    public class UsbEndpointWriter
+    public class UsbEndpointWriter : UsbEndpointBase
     {
-        readonly UsbDevice device;
-        readonly byte endpoint;
-
-        internal UsbEndpointWriter(UsbDevice device, byte endpoint)
+        internal UsbEndpointWriter(UsbDevice device, byte endpoint) : base(device, endpoint)
         {
-            this.device = device;
-            this.endpoint = endpoint;
         }
 
         public int Write(byte[] buffer, int timeout, out int transferLength)
         {
-            return device.Transfer(endpoint, buffer, timeout, out transferLength);
-        }
-
-        /// <summary>
-        /// Transfers are not buffered here, so there is nothing to flush.
-        /// </summary>
-        public void Flush()
-        {
+            return Transfer(buffer, timeout, out transferLength);
         }
     }
 }
