@@ -23,6 +23,7 @@ namespace CaldeMex.Tests
         public const string P1 = "ea4b";
         public const string P2 = "ea4a";
         static readonly TimeSpan Timeout = TimeSpan.FromSeconds(20);
+        readonly string folder = Path.Combine(Path.GetTempPath(), "padutil-" + Guid.NewGuid().ToString("N"));
         MainForm form;
 
         static PadFixture()
@@ -41,7 +42,6 @@ namespace CaldeMex.Tests
 
         protected PadFixture()
         {
-            var folder = Path.Combine(Path.GetTempPath(), "padutil-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             Directory.SetCurrentDirectory(folder);
         }
@@ -50,6 +50,7 @@ namespace CaldeMex.Tests
         {
             if (form != null)
                 OnUi(() => form.Close());
+            Directory.Delete(folder, true);
         }
 
         protected static T OnUi<T>(Func<T> func)

@@ -20,12 +20,14 @@ namespace CaldeMex.Tests
 
         public override void Dispose()
         {
-            base.Dispose();
-            if (program != null && !program.HasExited)
-                program.Kill();
             // A program that restarted itself is a new process, found by its executable.
             foreach (var pid in Run("pgrep", "-f " + Executable).Split('\n').Where(line => line.Length > 0))
-                Process.GetProcessById(int.Parse(pid)).Kill();
+            {
+                var process = Process.GetProcessById(int.Parse(pid));
+                process.Kill();
+                process.WaitForExit();
+            }
+            base.Dispose();
         }
 
         static string Run(string command, string arguments)
