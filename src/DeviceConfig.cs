@@ -15,8 +15,7 @@ namespace CaldeMex
 {
     /// <summary>
     /// Base for one pad's config channel; each subclass supplies the USB IDs and player number. All
-    /// transfers are serialized on USBLock, but the UsbDevice field is static, so every instance
-    /// shares one open handle.
+    /// transfers are serialized on USBLock, and each instance keeps its own open handle.
     /// </summary>
     public abstract class DeviceConfig:INotifyPropertyChanged
     {
@@ -27,7 +26,7 @@ namespace CaldeMex
 
         readonly object USBLock = new object();
 
-        public static UsbDevice UsbDevice;
+        public UsbDevice UsbDevice;
 
         public static UsbDeviceFinder UsbDeviceFinder;
         UsbEndpointReader ConfigReader;
@@ -181,8 +180,8 @@ namespace CaldeMex
                     try
                     {
 
-                        // Each attempt replaces the shared static device handle without closing
-                        // the previous one.
+                        // Each attempt closes the handle from the last one before opening anew.
+                        CloseDevice();
                         UsbDevice = UsbDevice.OpenUsbDevice(new UsbDeviceFinder(DEV_VID, DEV_PID));
                         if (UsbDevice != null)
                         {

@@ -46,6 +46,7 @@ namespace CaldeMex.Tests
             pad.DeviceDisconnected += (sender, e) => Interlocked.Increment(ref disconnects);
             Assert.True(pad.TryOpen());
             Assert.Equal("stand-in pad 1.0", pad.Version);
+            var first = pad.UsbDevice;
 
             Unplug(P1);
 
@@ -54,6 +55,24 @@ namespace CaldeMex.Tests
             Assert.Equal(1, disconnects);
             Assert.Equal("", pad.Version);
             Assert.False(pad.TryOpen());
+
+            // Reopening gives up the handle it had, which a replugged pad would answer again.
+            PlugIn(P1);
+            Assert.True(pad.TryOpen());
+            Assert.NotEqual(0, first.OpenEndpointWriter(WriteEndpointID.Ep04).Write(new byte[] { 0x1D, 1 }, 100, out int written));
+        }
+
+        [Fact]
+        public void ClosingOnePadLeavesTheOtherOpen()
+        {
+            var player1 = new P1Config();
+            var player2 = new P2Config();
+            Assert.True(player1.TryOpen() && player2.TryOpen());
+
+            player1.CloseDevice();
+
+            Assert.NotNull(player2.GetInputState());
+            Assert.True(player2.Connected);
         }
     }
 }
