@@ -48,6 +48,7 @@ namespace CaldeMex
             // Advances only on input-state changes, so the same panel held down does not count
             // again until state changes.
             pdp.state.PropertyChanged += Ps_PropertyChanged;
+            Closed += (sender, e) => pdp.state.PropertyChanged -= Ps_PropertyChanged;
         }
         #endregion
 
