@@ -59,7 +59,7 @@ namespace CaldeMex.Tests
             // Reopening gives up the handle it had, which a replugged pad would answer again.
             PlugIn(P1);
             Assert.True(pad.TryOpen());
-            Assert.NotEqual(0, first.OpenEndpointWriter(WriteEndpointID.Ep04).Write(new byte[] { 0x1D, 1 }, 100, out int written));
+            Assert.NotEqual(0, first.OpenEndpointWriter(WriteEndpointID.Ep04).Write(new byte[] { 0x1D, (byte)DeviceConfig.DevConfigCmd.CONFIG_GET_INFO }, 100, out int written));
         }
 
         [Fact]
