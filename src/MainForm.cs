@@ -103,7 +103,7 @@ namespace CaldeMex
             Command resetSettingsCommand = new Command { MenuText = "Reset Program Settings" };
             resetSettingsCommand.Executed += ResetSettingsCommand_Executed;
             Command defaultDeviceSettingsCommand = new Command { MenuText = "Set Device Defaults" };
-            defaultDeviceSettingsCommand.Executed += DeviceDefatulsCommand_Executed;
+            defaultDeviceSettingsCommand.Executed += DeviceDefaultsCommand_Executed;
 
             Command map4P1 = new Command { MenuText = "Player 1" };
             map4P1.Executed += (sender, e) => SetupMappingForm(p1, false);
@@ -611,7 +611,7 @@ namespace CaldeMex
             ExitApp();
         }
 
-        private void DeviceDefatulsCommand_Executed(object sender, EventArgs e)
+        private void DeviceDefaultsCommand_Executed(object sender, EventArgs e)
         {
             if (p1.config.Connected)
             {
