@@ -113,8 +113,8 @@ namespace CaldeMex
 
             // Built and never shown so the wizard form is loaded once before any mapping menu is
             // used.
-            LightMappingWizard test = new LightMappingWizard(p2); // only ensures that the form will load first time
-            test.DoneMapping += new EventHandler<EventArgs>(Test_DoneMapping);
+            LightMappingWizard wizard = new LightMappingWizard(p2); // only ensures that the form will load first time
+            wizard.DoneMapping += new EventHandler<EventArgs>(Wizard_DoneMapping);
 
             Command map4P2 = new Command { MenuText = "Player 2" };
             map4P2.Executed += (sender, e) => SetupMappingForm(p2, false);
@@ -562,24 +562,24 @@ namespace CaldeMex
         /// </summary>
         private void SetupMappingForm(PlayerDataPair pdp, bool isFivePanel)
         {
-            LightMappingWizard test = new LightMappingWizard(pdp);
-            test.DoneMapping += new EventHandler<EventArgs>(Test_DoneMapping);
+            LightMappingWizard wizard = new LightMappingWizard(pdp);
+            wizard.DoneMapping += new EventHandler<EventArgs>(Wizard_DoneMapping);
 
             if (pdp.config.Connected)
             {
                 if (isFivePanel)
-                    test.SetupFivePanel();              // Setup 
+                    wizard.SetupFivePanel();            // Setup 
                 else
-                    test.SetupFourPanel();              // Setup 
+                    wizard.SetupFourPanel();            // Setup 
 
-                test.Show();                            // Show
+                wizard.Show();                          // Show
             }
         }
 
         /// <summary>
         /// Saves the wizard's mapping for its player, then restarts so the pad boxes are rebuilt.
         /// </summary>
-        private void Test_DoneMapping(object sender, EventArgs e)
+        private void Wizard_DoneMapping(object sender, EventArgs e)
         {
             if (sender is LightMappingWizard)       // We know it's a wizard so we can cast it 
             {
