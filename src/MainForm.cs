@@ -305,17 +305,17 @@ namespace CaldeMex
                 {
                     new TableRow(
                         null,
-                        new TableCell(MakeInputLabelBlank(propName+"_SensorUp", p.state),true), // the true tells it to take up empty space
+                        new TableCell(MakeInputLabelBlank(propName+PadState.SENSOR_UP, p.state),true), // the true tells it to take up empty space
                         null
                         ),
                     new TableRow(
-                        MakeInputLabelBlank(propName+"_SensorLeft", p.state),
+                        MakeInputLabelBlank(propName+PadState.SENSOR_LEFT, p.state),
                         num,
-                        MakeInputLabelBlank(propName+"_SensorRight", p.state)
+                        MakeInputLabelBlank(propName+PadState.SENSOR_RIGHT, p.state)
                         ),
                     new TableRow(
                         null,
-                        new TableCell(MakeInputLabelBlank(propName+"_SensorDown", p.state),true),
+                        new TableCell(MakeInputLabelBlank(propName+PadState.SENSOR_DOWN, p.state),true),
                         null
                         )
                 }
@@ -353,7 +353,7 @@ namespace CaldeMex
                     TableCell cell = null;
 
                     //If the label index is 0, make it blank & blocked
-                    if (p.padMappingInt[row][col] == 0 || p.padMappingInt[row][col] > 5)
+                    if (p.padMappingInt[row][col] == 0 || p.padMappingInt[row][col] > PadState.BUTTON_MAX)
                     {
                         cell = null;
                     }
