@@ -128,12 +128,10 @@ namespace CaldeMex
         {
 
 
-            string interpretedMessage = null;
-
-            interpretedMessage = Encoding.Default.GetString(array);
+            string interpretedMessage = Encoding.Default.GetString(array);
             if (!interpretedMessage.Contains('\0'))
             {
-                return (interpretedMessage);
+                return interpretedMessage;
             }
 
             return null;

@@ -320,9 +320,9 @@ namespace CaldeMex
                         )
                 }
             };
-            (panelTable.Rows[0] as TableRow).ScaleHeight = true;
-            (panelTable.Rows[1] as TableRow).ScaleHeight = true;
-            (panelTable.Rows[2] as TableRow).ScaleHeight = true;
+            panelTable.Rows[0].ScaleHeight = true;
+            panelTable.Rows[1].ScaleHeight = true;
+            panelTable.Rows[2].ScaleHeight = true;
             return panelTable;
         }
 
