@@ -321,10 +321,10 @@ namespace CaldeMex
         }
         public byte? LoadSetting(byte addr)
         {
-            byte[] writearr = SendCmd(DevConfigCmd.CONFIG_EEPROM_READ, new byte[] { addr });
-            if(writearr != null &&  writearr.Length >= 1)
+            byte[] response = SendCmd(DevConfigCmd.CONFIG_EEPROM_READ, new byte[] { addr });
+            if(response != null &&  response.Length >= 1)
             {
-                return writearr[0];
+                return response[0];
             }
             return null;
         }
