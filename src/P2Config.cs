@@ -7,11 +7,11 @@ namespace CaldeMex
     {
         public override int DEV_VID
         {
-            get { return 1240; }
+            get { return 0x04D8; }
         }
         public override int DEV_PID
         {
-            get { return 59978; }
+            get { return 0xEA4A; }
         }
 
         public override int PlayerNumber
